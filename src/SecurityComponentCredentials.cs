@@ -1,0 +1,26 @@
+using System;
+using BrariVan.Core.Credential;
+using BrariVan.Utility.Common;
+
+namespace BrariVan.Core.Security.ClientSecurityImpl {
+
+	/// <summary>
+	/// Credentials class to be used by the security component.  Will be flagged
+	/// as a system user in our systemUser* tables, so its usage from within Security should
+	/// bypass any DataAccess object security checks.
+	/// </summary>
+	[Serializable]
+	internal sealed class SecurityComponentCredentials : SecurityCredentials {
+
+		/// <summary>
+		/// Constructor
+		/// </summary>
+		public SecurityComponentCredentials() : base() {
+			// Set the unique credential info
+			PrincipalName = "Security";
+
+			// Fixed security key for use with the database
+			Token = "Security";
+		}
+	}
+}
