@@ -1143,6 +1143,10 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
       // Reset Is Initialized 
       _isInitialized = false;
 
+      // Back To The Defaults That OnInit Only Ever Switches One Way
+      _isSecurityCredentialsEnabled = true;
+      _isTestCredentialsEnabled = false;
+
       // Invoke Normal Init
       OnInit(initData);
     } // OnReinit(object)

@@ -9,6 +9,7 @@ using BrariVan.Core.BOM.Base;
 using BrariVan.Utility.Filter;
 
 namespace BrariVan.Core.Security.ClientSecurityImpl {
+	using DataAccess = BrariVan.Core.DataAccess.DataAccess;
 	/// <summary>
 	/// The SecurityProfile is an in-memory object that contains a cached security profile for
 	/// a particular user (SecurityCredentials).  The security profile contains one, and only one, role.
