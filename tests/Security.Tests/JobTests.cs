@@ -34,6 +34,7 @@ namespace BrariVan.Core.Security.Tests {
         SecurityCredentials byWindows = security.Authenticate(new LoginInfo { LoginType = LoginType.Administrator,
           AuthenticationType = AuthenticationType.WindowsAuthenticated, LoginName = technician.DomainUser, DomainLoginName = technician.DomainUser });
         Assert.Equal(SecurableDataPermission.View, security.GetPermissions(byWindows, Payroll));
+        Assert.NotEqual(byPassword.Token, byWindows.Token);
 
         SecurityCredentials trusted = security.Authenticate(new LoginInfo { LoginType = LoginType.TrustedAdministrator, GrantFullRights = true,
           LoginName = "Reports", LoginPassword = ComponentEncryption.CreateComponentPassword("Reports"),
