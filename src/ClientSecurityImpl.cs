@@ -147,6 +147,11 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
     private Policy _defaultPolicy = null;
 
     /// <summary>
+    /// Session The Default Policy Was Loaded In
+    /// </summary>
+    private DBSession _defaultPolicySession = null;
+
+    /// <summary>
     /// Flag For Globally Enabling/Disabling Windows Authentication For Technicians.
     /// </summary>
     private bool _technicianWindowsAuthenticationEnabled = true;
@@ -920,6 +925,11 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
       // Get Technician
       Technician technician = GetTechnicianByLoginName(loginInformation.LoginName);
 
+      // Unknown Login Is No Administrator
+      if (technician == null) {
+        return false;
+      } // if
+
       // Get Operation Permissions Dictionary
       SecurableOperationPermissionDictionary permissions = (SecurityTreeHelper.BuildSecurableOperationPermissionDictionary(technician.Policy.SecurityTreeXml));
 
@@ -1146,6 +1156,9 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
       // Back To The Defaults That OnInit Only Ever Switches One Way
       _isSecurityCredentialsEnabled = true;
       _isTestCredentialsEnabled = false;
+
+      // Security Key Read Again From The Settings
+      _securityComponentCredentials = null;
 
       // Invoke Normal Init
       OnInit(initData);
@@ -1901,13 +1914,14 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
     /// </summary>
     /// <returns>Default Policy</returns>
     private Policy GetDefaultPolicy(DBSession dbSession) {
-      // If Already Have Reference Stored
-      if (_defaultPolicy != null) {
+      // If Already Have Reference Stored For This Session
+      if (_defaultPolicy != null && _defaultPolicySession == dbSession) {
         return _defaultPolicy;
       } // if
 
       // Get Default Policy
       _defaultPolicy = PolicyDAO.Instance().GetDefault(dbSession);
+      _defaultPolicySession = dbSession;
 
       // Return Default Policy
       return _defaultPolicy;
@@ -1966,7 +1980,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
       return (credentials.GetType().Name == _securityCredentialsClassName) 
         && (credentials.GetType().Namespace == _securityNamespace) 
         && (credentials.PrincipalName == _securityName) 
-        && (credentials.Token == _securityName);
+        && (credentials.Token == GetSecurityComponentCredentials().Token);
     } // IsSecurityCredentials(SecurityCredentials)
     #endregion
     #region IsSessionManagementCredentials

@@ -14,7 +14,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 	[DebuggerNonUserCodeAttribute()]
 	internal static class InterceptorHelper {
 		private static Type _interceptorClassReflectedType;
-		private static bool _interceptorClassInitialized;
+		private static volatile bool _interceptorClassInitialized;
 
 		/// <summary>
 		/// Return and instance of the specified Interceptor implementation.  This method
@@ -26,14 +26,13 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 		public static SecurityInterceptor GetInterceptorInstance() {
 			SecurityInterceptor interceptorInstance = null;
 
-			// The flag is set before the config read, so a failed read is not retried: later calls
-			// fall back to the default interceptor instead of throwing again.
+			// The flag is set only once the config read has succeeded, so a thread that sees it set
+			// also sees the configured type, and a failed read is retried by the next call.
 			if (!_interceptorClassInitialized) {
 				lock (_interceptorCreationLock) {
 					// Checked a second time inside the lock so that only one thread reads the
 					// configuration.
 					if (!_interceptorClassInitialized) {
-						_interceptorClassInitialized = true;
 						// Read the .config file
 						try {
 							string interceptorClassName = null;
@@ -49,6 +48,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 										"Service Interceptor type: " + interceptorClassName);
 								}
 							}
+							_interceptorClassInitialized = true;
 						} catch(BaseException) {
 							// Framework exceptions pass through unchanged; any other failure is
 							// wrapped as a component initialization error.

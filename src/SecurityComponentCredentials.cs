@@ -19,8 +19,13 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 			// Set the unique credential info
 			PrincipalName = "Security";
 
-			// Fixed security key for use with the database
-			Token = "Security";
+			// Security key for use with the database, from the settings
+			Token = Security.Configuration.GetStringParameter(TokenConfigParam).Value;
 		}
+
+		/// <summary>
+		/// Settings parameter holding the security key
+		/// </summary>
+		internal const string TokenConfigParam = "securityComponentToken";
 	}
 }

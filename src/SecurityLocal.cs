@@ -27,6 +27,8 @@ namespace BrariVan.Core.Security.ClientSecurityImpl
 		///<exclude/>
 		private static bool IsCreationStrategyInitialized = false;
 		///<exclude/>
+		private static InstanceCreationStrategyType ConfiguredCreationStrategyType;
+		///<exclude/>
 		private static object ObjectLock = new object();
 		///<exclude/>
 		private static bool _logOnDisposeError = true;
@@ -1142,6 +1144,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl
 						ImplementationClassName = ConfigurationManager.DeploymentSpec.ImplementationClass;
 
 						componentTypeEnum = ConfigurationManager.DeploymentSpec.InstanceCreationStrategy;
+						ConfiguredCreationStrategyType = componentTypeEnum;
 
 						ConfigurationSection section = RampComponentConfiguration.GetComponentFrameworkConfigurationSection();
 						// The parameter name is the enum member's name with
@@ -1194,10 +1197,8 @@ namespace BrariVan.Core.Security.ClientSecurityImpl
 				}
 			}
 
-			// componentTypeEnum is assigned only inside the initialization block, so on every call
-			// after the first this stores the enum's default value rather than the configured
-			// type.
-			instance.CreationStrategyType = componentTypeEnum;
+			// The type read by the one-time initialization, for every instance.
+			instance.CreationStrategyType = ConfiguredCreationStrategyType;
 
 			return instance;
 		}

@@ -92,6 +92,9 @@ namespace BrariVan.Core.Security.Tests {
           Assert.Equal(SecurableDataPermission.Modify, security.GetPermissions(credentials, Payroll));
         } // using
       }, ("enableTestCredentials", "true"));
+      using (Security security = SecurityFactory.GetInstance()) {
+        Assert.Throws<AuthenticationException>(() => security.Authenticate(test));
+      } // using
     }
 
     [Fact]
@@ -118,14 +121,20 @@ namespace BrariVan.Core.Security.Tests {
 
     [Fact]
     public void Job06_SystemAccessOnlyForTheSecurityComponent() {
+      SecurityCredentials system = new ClientSecurityImpl.SecurityComponentCredentials();
       using (Security security = SecurityFactory.GetInstance()) {
         SecurityCredentials person = Db.SignInAdministrator(security);
         Assert.False(security.IsAuthorizedSystemAccess(person));
         Assert.Throws<InvalidCredentialsException>(() => security.AuthorizeSystemAccess(person));
-        SecurityCredentials system = new ClientSecurityImpl.SecurityComponentCredentials();
         Assert.True(security.IsAuthorizedSystemAccess(system));
         security.AuthorizeSystemAccess(system);
       } // using
+      Settings.With(() => {
+        using (Security security = SecurityFactory.GetInstance()) {
+          Assert.False(security.IsAuthorizedSystemAccess(system));
+          Assert.True(security.IsAuthorizedSystemAccess(new ClientSecurityImpl.SecurityComponentCredentials()));
+        } // using
+      }, ("securityComponentToken", "another-key"));
     }
 
     [Fact]
@@ -194,6 +203,7 @@ namespace BrariVan.Core.Security.Tests {
           Assert.False(security.IsAdministrator(Db.Login(technician)));
           Assert.False(security.IsAdministrator(security.Authenticate(Db.Login(technician))));
         } // foreach
+        Assert.False(security.IsAdministrator(new LoginInfo { LoginType = LoginType.Administrator, LoginName = Db.NewName("nobody") }));
       } // using
     }
 
