@@ -129,7 +129,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
     /// <summary>
     /// Security Profile List
     /// </summary>
-    private ProfileDictionary<SecurityCredentials, SecurityProfile> _profiles;
+    private ProfileDictionary _profiles;
 
     /// <summary>
     /// Registered Operations
@@ -590,14 +590,14 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
       } // if
 
       // Create Security Tree Xml
-      String __securityTreeXml = SecurityTreeHelper.BuildSecurityTreeXmlFromRole(role);
+      String securityTreeXml = SecurityTreeHelper.BuildSecurityTreeXmlFromRole(role);
 
       // Create Policy
       Policy policy = new Policy();
       policy.Name = role.Name;
       policy.Description = role.Description;
       policy.IsPublic = role.IsPublic;
-      policy.SecurityTreeXml = __securityTreeXml;
+      policy.SecurityTreeXml = securityTreeXml;
 
       // Move Users
       foreach (Technician technician in role.Technicians) {
@@ -973,46 +973,46 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
       ValueUtility.AssertNotEmptyOrNullString("newPassword", newPassword);
 
       // Get Connection String
-      String __connectionString = connectionInfo.ConnectionString;
-      ValueUtility.AssertNotEmptyOrNullString("connectionInfo.ConnectionString", __connectionString);
+      String connectionString = connectionInfo.ConnectionString;
+      ValueUtility.AssertNotEmptyOrNullString("connectionInfo.ConnectionString", connectionString);
 
       try {
         // Get Change Password SQL
-        String __dbChangePasswordsql = GetDataBaseChangePasswordSQL();
+        String dbChangePasswordSql = GetDataBaseChangePasswordSQL();
 
         // Get Connection
-        using (BrariVan.Core.DataAccess.DataAccess __da = DataAccessFactory.GetInstance()) {
+        using (BrariVan.Core.DataAccess.DataAccess dataAccess = DataAccessFactory.GetInstance()) {
           // Get Connection
-          using (IDbConnection __connection = __da.GetConnection(__connectionString)) {
+          using (IDbConnection connection = dataAccess.GetConnection(connectionString)) {
             // Create Command
-            using (IDbCommand __command = __connection.CreateCommand()) {
+            using (IDbCommand command = connection.CreateCommand()) {
               // Open Connection
-              __connection.Open();
+              connection.Open();
               try {
                 // Change Password
-                __command.CommandText = __dbChangePasswordsql;
-                __command.CommandType = CommandType.Text;
+                command.CommandText = dbChangePasswordSql;
+                command.CommandType = CommandType.Text;
 
                 // Pass Passwords As Parameters
-                IDbDataParameter __oldPasswordParameter = __command.CreateParameter();
-                __oldPasswordParameter.ParameterName = "@oldPassword";
-                __oldPasswordParameter.Value = connectionInfo.Password;
-                __command.Parameters.Add(__oldPasswordParameter);
-                IDbDataParameter __newPasswordParameter = __command.CreateParameter();
-                __newPasswordParameter.ParameterName = "@newPassword";
-                __newPasswordParameter.Value = newPassword;
-                __command.Parameters.Add(__newPasswordParameter);
+                IDbDataParameter oldPasswordParameter = command.CreateParameter();
+                oldPasswordParameter.ParameterName = "@oldPassword";
+                oldPasswordParameter.Value = connectionInfo.Password;
+                command.Parameters.Add(oldPasswordParameter);
+                IDbDataParameter newPasswordParameter = command.CreateParameter();
+                newPasswordParameter.ParameterName = "@newPassword";
+                newPasswordParameter.Value = newPassword;
+                command.Parameters.Add(newPasswordParameter);
 
-                __command.ExecuteNonQuery();
+                command.ExecuteNonQuery();
 
                 // Log Password Change
                 if (Log.IsDebugLoggingEnabled) {
-                  Log.Debug("Executing password change SQL: " + __dbChangePasswordsql);
+                  Log.Debug("Executing password change SQL: " + dbChangePasswordSql);
                 } // if
               }
               finally{
                 // Close Connection
-                __connection.Close();
+                connection.Close();
               } // try catch finally
             } // using
           } // using
@@ -1133,7 +1133,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
       } // if
 
       // Create The Profile List And Register Operations
-      _profiles = new ProfileDictionary<SecurityCredentials, SecurityProfile>();
+      _profiles = new ProfileDictionary();
       _registeredOperations = new List<SecurableOperation>();
       _readOnlyRegisteredOperations = new SecurableOperationCollection(_registeredOperations);
       RegisterSecuritySecurableOperations();
@@ -1256,11 +1256,11 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
     internal SecurityCredentials GetClientCredentialsFromContext() {
       lock (ContextMapLock) {
         // Get Thread Information
-        int __threadId = SystemUtility.CurrentThreadId;
+        int threadId = SystemUtility.CurrentThreadId;
 
         // Look Up
-        if (ThreadingContextMap.ContainsKey(__threadId)) {
-          return ThreadingContextMap[__threadId];
+        if (ThreadingContextMap.ContainsKey(threadId)) {
+          return ThreadingContextMap[threadId];
         } //if 
 
         // Throw No Credentials Found
@@ -1277,15 +1277,15 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
     internal void SetClientCredentialsInContext(SecurityCredentials credentials) {
       lock(ContextMapLock) {
         // Get Thread Information
-        int __threadId = SystemUtility.CurrentThreadId;
+        int threadId = SystemUtility.CurrentThreadId;
 
         // Remove Existing Credentials
-        if (ThreadingContextMap.ContainsKey(__threadId)) {
-          ThreadingContextMap.Remove(__threadId);
+        if (ThreadingContextMap.ContainsKey(threadId)) {
+          ThreadingContextMap.Remove(threadId);
         } // if
 
         // Set Context Information
-        ThreadingContextMap[__threadId] = credentials;
+        ThreadingContextMap[threadId] = credentials;
       } //lock
     } // SetClientCredentialsInContext(SecurityCredentials)
     #endregion
@@ -1297,11 +1297,11 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
     internal void RemoveClientCredentialsFromContext() {
       lock (ContextMapLock) {
         // Get Thread Information
-        int __threadId = SystemUtility.CurrentThreadId;
+        int threadId = SystemUtility.CurrentThreadId;
 
         // Remove Existing Credentials
-        if (ThreadingContextMap.ContainsKey(__threadId)) {
-          ThreadingContextMap.Remove(__threadId);
+        if (ThreadingContextMap.ContainsKey(threadId)) {
+          ThreadingContextMap.Remove(threadId);
         } // if
       } //lock
     } // RemoveClientCredentialsFromContext()
@@ -1314,16 +1314,16 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
     [System.Diagnostics.DebuggerNonUserCode()]
     private ComponentName CreateComponentName() {
       // Create Name
-      String __componentName = _securityName;
+      String componentName = _securityName;
 
       // Create Component Password
-      String __componentPassword = ComponentEncryption.CreateComponentPassword(__componentName);
+      String componentPassword = ComponentEncryption.CreateComponentPassword(componentName);
 
       // Create Component Name
-      ComponentName __componentInfo = new ComponentName(__componentName, __componentPassword);
+      ComponentName componentInfo = new ComponentName(componentName, componentPassword);
 
       // Return Component
-      return __componentInfo;
+      return componentInfo;
     } // CreateComponentName()
     #endregion
     #endregion CRITICAL - END Internal Functions
@@ -1593,11 +1593,11 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
     /// <param name="domainLoginName">Domain Login Name</param>
     /// <returns></returns>
     Technician GetTechnicianByDomainUser(string domainLoginName) {
-      DBSession __dbSession = DBSession.OpenNew(GetComponentCredentials());
+      DBSession dbSession = DBSession.OpenNew(GetComponentCredentials());
       try {
         // Get User
-        using (__dbSession = __dbSession.Connect()) {
-          return TechnicianDAO.Instance().GetByDomainUser(__dbSession, domainLoginName);
+        using (dbSession = dbSession.Connect()) {
+          return TechnicianDAO.Instance().GetByDomainUser(dbSession, domainLoginName);
         } // using
       }
       catch (ObjectNotFoundException) {
@@ -1607,8 +1607,8 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
         return default(Technician);
       }
       finally {
-        if (__dbSession != null) {
-          __dbSession.Close();
+        if (dbSession != null) {
+          dbSession.Close();
         } // if
       } // try finally
     } // GetTechnicianByDomainUser(string)
@@ -1818,11 +1818,11 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
     /// <param name="loginName">Login Name</param>
     /// <returns></returns>
     private User GetUserByLoginName(String loginName) {
-      DBSession __dbSession = DBSession.OpenNew(GetComponentCredentials());
+      DBSession dbSession = DBSession.OpenNew(GetComponentCredentials());
       try { 
         // Get User
-        using (__dbSession = __dbSession.Connect()) {
-          return UserDAO.Instance().GetByLogin(__dbSession, loginName);
+        using (dbSession = dbSession.Connect()) {
+          return UserDAO.Instance().GetByLogin(dbSession, loginName);
         } // using
       }
       catch (ObjectNotFoundException) {
@@ -1832,8 +1832,8 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
         return default(User);
       }
       finally {
-        if (__dbSession != null) {
-          __dbSession.Close();
+        if (dbSession != null) {
+          dbSession.Close();
         } // if
       } // try finally
     } // GetUserByLoginName(string)
@@ -1844,11 +1844,11 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
     /// <param name="loginName">Domain User Login Name</param>
     /// <returns>User</returns>
     private User GetUserByDomainUser(string loginName) {
-      DBSession __dbSession = DBSession.OpenNew(GetComponentCredentials());
+      DBSession dbSession = DBSession.OpenNew(GetComponentCredentials());
       try {
         // Get User
-        using (__dbSession = __dbSession.Connect()) {
-          return UserDAO.Instance().GetByDomainUser(__dbSession, loginName);
+        using (dbSession = dbSession.Connect()) {
+          return UserDAO.Instance().GetByDomainUser(dbSession, loginName);
         } // using
       }
       catch (ObjectNotFoundException) {
@@ -1858,8 +1858,8 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
         return default(User);
       }
       finally {
-        if(__dbSession != null) {
-          __dbSession.Close();
+        if(dbSession != null) {
+          dbSession.Close();
         } // if
       } // try finally
     } // GetUserByDomainUser(string)
@@ -1871,11 +1871,11 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
     /// <param name="loginName">Login Name</param>
     /// <returns></returns>
     private Technician GetTechnicianByLoginName(String loginName) {
-      DBSession __dbSession = DBSession.OpenNew(GetComponentCredentials());
+      DBSession dbSession = DBSession.OpenNew(GetComponentCredentials());
       try {
         // Get User
-        using (__dbSession = __dbSession.Connect()) {
-          return TechnicianDAO.Instance().GetByLogin(__dbSession, loginName);
+        using (dbSession = dbSession.Connect()) {
+          return TechnicianDAO.Instance().GetByLogin(dbSession, loginName);
         } // using
       }
       catch (ObjectNotFoundException) {
@@ -1885,8 +1885,8 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
         return default(Technician);
       }
       finally {
-        if(__dbSession != null) {
-          __dbSession.Close();
+        if(dbSession != null) {
+          dbSession.Close();
         } // if
       } // try finally
     } // GetTechnicianByLoginName(string)

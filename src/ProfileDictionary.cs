@@ -7,7 +7,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 	/// The key for this dictionary is the instance of the SecurityCredential for this
 	/// profile.  The value is the SecurityProfile instance associated with that Credential.
 	/// </summary>
-	internal class ProfileDictionary<credentials, profiles> : Dictionary<SecurityCredentials, SecurityProfile>{
+	internal class ProfileDictionary : Dictionary<SecurityCredentials, SecurityProfile>{
 		/// <summary>
 		/// Locate a SecurityProfile based on its PrincipalName
 		/// </summary>

@@ -55,13 +55,13 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 		/// are stored.
 		/// </summary>
 		/// <param name="credentials">Security credentials</param>
-		/// <param name="SecurityTreeXmlXML">The security tree the user will recieve</param>
+		/// <param name="securityTreeXml">The security tree the user will recieve</param>
 		/// <param name="roleName">The name of the policy linked to the user</param>
 		/// <param name="roleDescription">description of the policy linked to the user</param>
 		/// <param name="roleIsPublic">true if the policy, and this profile, is public</param>
 		/// <param name="systemCredentials">Required to add the db credentials object for system types</param>
 		/// <param name="doPersist">true if this is a db user, false otherwise</param>
-		public SecurityProfile(SecurityCredentials credentials, string SecurityTreeXmlXML, 
+		public SecurityProfile(SecurityCredentials credentials, string securityTreeXml, 
 			string roleName, string roleDescription, bool roleIsPublic, SecurityCredentials systemCredentials, bool doPersist) {
 
 			// Set initial profile info
@@ -75,9 +75,9 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 			// The XML is parsed twice, once for operations and once for data permissions; each
 			// call detects the format version on its own.
 			SecurableOperationPermissionDictionary opPermissions = 
-					SecurityTreeHelper.BuildSecurableOperationPermissionDictionary(SecurityTreeXmlXML);
+					SecurityTreeHelper.BuildSecurableOperationPermissionDictionary(securityTreeXml);
 			SecurableDataPermissionDictionary dataPermissions =
-					SecurityTreeHelper.BuildSecurableDataPermissionDictionary(SecurityTreeXmlXML);
+					SecurityTreeHelper.BuildSecurableDataPermissionDictionary(securityTreeXml);
 
 			SecurityRole role = new SecurityRole(roleName, roleDescription, roleIsPublic, opPermissions, dataPermissions);
 			// The role name is the dictionary key, so a null roleName may throw here.

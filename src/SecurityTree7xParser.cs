@@ -33,20 +33,20 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 
 		private const string _flagOn = "1";
 
-		private static readonly string _SecurityTreeXmlNodeName = "SECURITYTREE";
+		private static readonly string _securityTreeNodeName = "SECURITYTREE";
 		private static readonly string _securityNodeName = "SECURITYNODE";
 
 		/// <summary>
 		/// Interprets the xml and returns a SecurableOperationPermissionDictionary
 		/// </summary>
-		/// <param name="SecurityTreeXmlXML">Xml to be read</param>
+		/// <param name="securityTreeXml">Xml to be read</param>
 		/// <returns>Exposed through delegation, the SecurableOperationPermissionsDictionary will the
 		/// parsed version of the incoming xml.</returns>
-		public static SecurableOperationPermissionDictionary BuildSecurableOperationPermissionDictionary(string SecurityTreeXmlXML) {
+		public static SecurableOperationPermissionDictionary BuildSecurableOperationPermissionDictionary(string securityTreeXml) {
 			SecurableOperationPermissionDictionary opPermissions = new SecurableOperationPermissionDictionary();
 			// check for null
-			if (!string.IsNullOrEmpty(SecurityTreeXmlXML)) {
-				using (System.IO.StringReader stream = new System.IO.StringReader(SecurityTreeXmlXML.Trim())) {
+			if (!string.IsNullOrEmpty(securityTreeXml)) {
+				using (System.IO.StringReader stream = new System.IO.StringReader(securityTreeXml.Trim())) {
 					XmlReader reader = XmlReader.Create(stream);
 					// read to the first node. Ignore the xml node
 					reader.ReadToFollowing(_securityNodeName);
@@ -78,14 +78,14 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 		/// <summary>
 		/// Interprets the xml and returns a SecurableDataPermissionDictionary
 		/// </summary>
-		/// <param name="SecurityTreeXmlXML">Xml to be read</param>
+		/// <param name="securityTreeXml">Xml to be read</param>
 		/// <returns>Exposed through delegation, the SecurableDataPermissionDictionary will the
 		/// parsed version of the incoming xml.</returns>
-		public static SecurableDataPermissionDictionary BuildSecurableDataPermissionDictionary(string SecurityTreeXmlXML) {
+		public static SecurableDataPermissionDictionary BuildSecurableDataPermissionDictionary(string securityTreeXml) {
 			SecurableDataPermissionDictionary dataPermissions = new SecurableDataPermissionDictionary();
 			// check for null
-			if (!string.IsNullOrEmpty(SecurityTreeXmlXML)) {
-				using (System.IO.StringReader stream = new System.IO.StringReader(SecurityTreeXmlXML.Trim())) {
+			if (!string.IsNullOrEmpty(securityTreeXml)) {
+				using (System.IO.StringReader stream = new System.IO.StringReader(securityTreeXml.Trim())) {
 					XmlReader reader = XmlReader.Create(stream);
 					// read to the first node. Ignore the xml node
 					reader.ReadToFollowing(_securityNodeName);
@@ -115,14 +115,14 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 		/// user's security roles, data permissions, etc.
 		/// </summary>
 		/// <returns>System.String</returns>
-		public static string BuildSecurityTreeXmlXMLFromRole(SecurityRole role) {
+		public static string BuildSecurityTreeXmlFromRole(SecurityRole role) {
 			StringBuilder stringWriter ;
 			XmlWriter xmlWriter;
 			stringWriter = new StringBuilder();
 			xmlWriter = XmlWriter.Create(stringWriter);
 
 			// Write the opening node of the document
-			xmlWriter.WriteStartElement(_SecurityTreeXmlNodeName);
+			xmlWriter.WriteStartElement(_securityTreeNodeName);
 			SecurableOperationPermissionDictionary DDOpPermission = new SecurableOperationPermissionDictionary();
 			Dictionary<string, SecurableDataPermission> objectDomainOpName = new Dictionary<string,SecurableDataPermission>();
 			if (role != null) {
@@ -223,7 +223,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 			// Flush is required before reading the StringBuilder, or buffered output is lost.
 			xmlWriter.Flush();
 			return stringWriter.ToString();
-		} // end BuildSecurityTreeFromRole
+		} // end BuildSecurityTreeXmlFromRole
 
 		#region utility methods
 
@@ -293,8 +293,8 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 			// create the permission. 
 			SecurableOperationPermission permission;
 			// Any positive flag means allow; zero or a negative flag means deny.
-			int io = int.Parse(flags);
-			if (io > 0)
+			int flagValue = int.Parse(flags);
+			if (flagValue > 0)
 				permission = SecurableOperationPermission.Allow;
 			else
 				permission = SecurableOperationPermission.Deny;

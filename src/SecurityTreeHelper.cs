@@ -42,29 +42,29 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 		/// the parsing to more specialized parsers that return a SecurableDataPermissionDictionary
 		/// from the incoming xml.
 		/// </summary>
-		/// <param name="securityTreeXmlXML">Xml to be read</param>
+		/// <param name="securityTreeXml">Xml to be read</param>
 		/// <returns>Populated SecurableDataPermissionDictionary</returns>
-		public static SecurableDataPermissionDictionary BuildSecurableDataPermissionDictionary(string securityTreeXmlXML) {
-			string version = GetSecurityTreeXmlVersion(securityTreeXmlXML);
+		public static SecurableDataPermissionDictionary BuildSecurableDataPermissionDictionary(string securityTreeXml) {
+			string version = GetSecurityTreeXmlVersion(securityTreeXml);
 			if (version == _version8_0)
-				return SecurityTreeParser.BuildSecurableDataPermissionDictionary(securityTreeXmlXML);
+				return SecurityTreeParser.BuildSecurableDataPermissionDictionary(securityTreeXml);
 			// the delegation version
-			return SecurityTree7xParser.BuildSecurableDataPermissionDictionary(securityTreeXmlXML);
+			return SecurityTree7xParser.BuildSecurableDataPermissionDictionary(securityTreeXml);
 		}
 
 		/// <summary>
 		/// Interprets the incoming xml by determining it's version and then delegating
-		/// the parsing to more specialized parsers that return a SecurableOpeationPermissionDictionary
+		/// the parsing to more specialized parsers that return a SecurableOperationPermissionDictionary
 		/// from the incoming xml.
 		/// </summary>
-		/// <param name="securityTreeXmlXML">Xml to be read</param>
-		/// <returns>Populated SecurableOpeationPermissionDictionary</returns>
-		public static SecurableOperationPermissionDictionary BuildSecurableOperationPermissionDictionary(string securityTreeXmlXML) {
-			string version = GetSecurityTreeXmlVersion(securityTreeXmlXML);
+		/// <param name="securityTreeXml">Xml to be read</param>
+		/// <returns>Populated SecurableOperationPermissionDictionary</returns>
+		public static SecurableOperationPermissionDictionary BuildSecurableOperationPermissionDictionary(string securityTreeXml) {
+			string version = GetSecurityTreeXmlVersion(securityTreeXml);
 			if (version == _version8_0)
-				return SecurityTreeParser.BuildSecurableOperationPermissionDictionary(securityTreeXmlXML);
+				return SecurityTreeParser.BuildSecurableOperationPermissionDictionary(securityTreeXml);
 			// the delegation version
-			return SecurityTree7xParser.BuildSecurableOperationPermissionDictionary(securityTreeXmlXML);
+			return SecurityTree7xParser.BuildSecurableOperationPermissionDictionary(securityTreeXml);
 		}
 
 		/// <summary>

@@ -63,16 +63,16 @@ namespace BrariVan.Core.Security.ClientSecurityImpl
       /// The definition must conform to the schema defined in 
       /// the BrariVan!_Securable_Tree_ver1.0.doc.
       /// </summary>
-      /// <param name="SecurityTreeXmlXML">XML document defining the securables in the tree.</param>
+      /// <param name="securityTreeXml">XML document defining the securables in the tree.</param>
       /// <returns>A dictionary object comprised of each <see cref="SecurableData"/> encountered and
       /// its corresponding permission.</returns>
-      public static SecurableDataPermissionDictionary BuildSecurableDataPermissionDictionary(string SecurityTreeXmlXML) 
+      public static SecurableDataPermissionDictionary BuildSecurableDataPermissionDictionary(string securityTreeXml) 
       {
          SecurableDataPermissionDictionary permissions = new SecurableDataPermissionDictionary();
          // A null or empty definition yields an empty dictionary rather than an exception.
-         if (!string.IsNullOrEmpty(SecurityTreeXmlXML))
+         if (!string.IsNullOrEmpty(securityTreeXml))
          {
-            using (StringReader reader = new StringReader(SecurityTreeXmlXML.Trim()))
+            using (StringReader reader = new StringReader(securityTreeXml.Trim()))
             {
                XmlReader r = XmlReader.Create(reader);
                // get the tree under the Application node
@@ -100,15 +100,15 @@ namespace BrariVan.Core.Security.ClientSecurityImpl
       /// The definition must conform to the schema defined in 
       /// the BrariVan!_Securable_Tree_ver1.0.doc.
       /// </summary>
-      /// <param name="SecurityTreeXmlXML">XML document defining the securables in the tree.</param>
+      /// <param name="securityTreeXml">XML document defining the securables in the tree.</param>
       /// <returns>A dictionary object comprised of each <see cref="SecurableOperation"/> encountered and
       /// its corresponding permission.</returns>
-      public static SecurableOperationPermissionDictionary BuildSecurableOperationPermissionDictionary(string SecurityTreeXmlXML) 
+      public static SecurableOperationPermissionDictionary BuildSecurableOperationPermissionDictionary(string securityTreeXml) 
       {
          SecurableOperationPermissionDictionary permissions = new SecurableOperationPermissionDictionary();
-         if (!string.IsNullOrEmpty(SecurityTreeXmlXML))
+         if (!string.IsNullOrEmpty(securityTreeXml))
          {
-            using (StringReader reader = new StringReader(SecurityTreeXmlXML.Trim()))
+            using (StringReader reader = new StringReader(securityTreeXml.Trim()))
             {
                XmlReader r = XmlReader.Create(reader);
                // get the tree under the Application node
@@ -368,9 +368,9 @@ namespace BrariVan.Core.Security.ClientSecurityImpl
       /// Any value other than the exact name of OperationGranted, including an unknown name, is
       /// read as denied; a missing attribute passes null here and throws.
       /// </summary>
-      private static SecurableOperationPermission GetOperationPermissionFromName(string PermissionName) 
+      private static SecurableOperationPermission GetOperationPermissionFromName(string permissionName) 
       {
-         if (PermissionName.Equals(SecurableOperationPermission.OperationGranted.ToString()))
+         if (permissionName.Equals(SecurableOperationPermission.OperationGranted.ToString()))
             return SecurableOperationPermission.OperationGranted;
 
          return SecurableOperationPermission.OperationDenied;
