@@ -931,7 +931,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
       } // if
 
       // Get Operation Permissions Dictionary
-      SecurableOperationPermissionDictionary permissions = (SecurityTreeHelper.BuildSecurableOperationPermissionDictionary(technician.Policy.SecurityTreeXml));
+      SecurableOperationPermissionDictionary permissions = SecurityTreeHelper.BuildSecurableOperationPermissionDictionary(technician.Policy.SecurityTreeXml);
 
       // Find Administrator Operation
       SecurableOperation administratorOperation = null;
@@ -945,7 +945,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
       // Check If Operation Found
       if (administratorOperation != null) {
         // Get Permission
-        SecurableOperationPermission permission = (SecurableOperationPermission)permissions[administratorOperation];
+        SecurableOperationPermission permission = permissions[administratorOperation];
         if (permission == SecurableOperationPermission.Execute) {
           return true;
         } // if
@@ -1074,7 +1074,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
       String enableSecurityCredentialsVal;
       if (stringParam != null) {
         // Get Value
-        enableSecurityCredentialsVal = (String)stringParam.Value.ToLower();
+        enableSecurityCredentialsVal = stringParam.Value.ToLower();
   
         if (enableSecurityCredentialsVal.Equals("false")) {
           _isSecurityCredentialsEnabled = false;
@@ -1089,7 +1089,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
       String enableTestCredentialsValStr;
       if (enableTestCredentialsVal != null) {
         // Get Value
-        enableTestCredentialsValStr = (String)enableTestCredentialsVal.Value.ToLower();
+        enableTestCredentialsValStr = enableTestCredentialsVal.Value.ToLower();
 
         if (enableTestCredentialsValStr.Equals("true")) {
           _isTestCredentialsEnabled = true;
@@ -1104,7 +1104,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
       String technicianWindowsAuthenticationEnabledValStr;
       if (technicianWindowsAuthenticationEnabledVal != null) {
         // Get Value
-        technicianWindowsAuthenticationEnabledValStr = (String)technicianWindowsAuthenticationEnabledVal.Value.ToLower();
+        technicianWindowsAuthenticationEnabledValStr = technicianWindowsAuthenticationEnabledVal.Value.ToLower();
 
         if (technicianWindowsAuthenticationEnabledValStr.Equals("false")) {
           _technicianWindowsAuthenticationEnabled = false;
@@ -1504,10 +1504,10 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
       // Create Profile
       SecurityProfile profile = null;
       if (securityPolicy != null) {
-        profile = new SecurityProfile(credentials, securityPolicy, (SecurityCredentials)GetSecurityComponentCredentials());
+        profile = new SecurityProfile(credentials, securityPolicy, GetSecurityComponentCredentials());
       }
       else if (securableOperationsPermissions != null && securableDataPermissions != null) {
-        profile = new SecurityProfile(credentials, securableOperationsPermissions, securableDataPermissions, (SecurityCredentials)GetSecurityComponentCredentials());
+        profile = new SecurityProfile(credentials, securableOperationsPermissions, securableDataPermissions, GetSecurityComponentCredentials());
       }
       else {
         String loginNameStr = credentials.PrincipalName;
@@ -1516,7 +1516,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
           loginNameStr = securityPolicy.Name;
           fullnameStr = securityPolicy.Description;
         } // if
-        profile = new SecurityProfile(credentials, String.Empty, loginNameStr, fullnameStr, false, (SecurityCredentials)GetSecurityComponentCredentials(), doPersist);
+        profile = new SecurityProfile(credentials, String.Empty, loginNameStr, fullnameStr, false, GetSecurityComponentCredentials(), doPersist);
       } // if
 
       // Remove Old Profile For Same Profile
@@ -1601,10 +1601,10 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
         } // using
       }
       catch (ObjectNotFoundException) {
-        return default(Technician);
+        return null;
       }
       catch (MultipleObjectsFoundException) {
-        return default(Technician);
+        return null;
       }
       finally {
         if (dbSession != null) {
@@ -1826,10 +1826,10 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
         } // using
       }
       catch (ObjectNotFoundException) {
-        return default(User);
+        return null;
       }
       catch (MultipleObjectsFoundException) {
-        return default(User);
+        return null;
       }
       finally {
         if (dbSession != null) {
@@ -1852,10 +1852,10 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
         } // using
       }
       catch (ObjectNotFoundException) {
-        return default(User);
+        return null;
       }
       catch (MultipleObjectsFoundException) {
-        return default(User);
+        return null;
       }
       finally {
         if(dbSession != null) {
@@ -1879,10 +1879,10 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
         } // using
       }
       catch (ObjectNotFoundException) {
-        return default(Technician);
+        return null;
       }
       catch (MultipleObjectsFoundException) {
-        return default(Technician);
+        return null;
       }
       finally {
         if(dbSession != null) {
@@ -1935,7 +1935,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
     /// <param name="policyName">Policy Name</param>
     /// <returns>Policy</returns>
     private Policy GetPolicyByName(DBSession dbSession, string policyName) {
-      return PolicyDAO.Instance().Get(dbSession, policyName); ;
+      return PolicyDAO.Instance().Get(dbSession, policyName);
     } // GetPolicyByName(DBSession, string)
     #endregion
     #region GetPolicyById

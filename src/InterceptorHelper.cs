@@ -35,8 +35,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 					if (!_interceptorClassInitialized) {
 						// Read the .config file
 						try {
-							string interceptorClassName = null;
-							interceptorClassName = ConfigurationManager.DeploymentSpec.InterceptorClass;
+							string interceptorClassName = ConfigurationManager.DeploymentSpec.InterceptorClass;
 							if (ValueUtility.IsNotEmptyOrNullString(interceptorClassName)) {
 								// Reflect the interceptor class
 								_interceptorClassReflectedType = Type.GetType(interceptorClassName);

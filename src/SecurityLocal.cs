@@ -638,7 +638,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl
 		/// <returns>A dictionary containing all found operations and their
 		/// corresponding permissions.</returns>
 		public override SecurableOperationPermissionDictionary GetPermissions(SecurityCredentials credentials,
-			System.Collections.Generic.IEnumerable<SecurableOperation> operations)
+			IEnumerable<SecurableOperation> operations)
 		{
 			try
 			{
@@ -711,7 +711,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl
 		/// problem accessing the <see cref="BrariVan.Core.Security.ClientSecurityImpl.Security"/> subsystem.</exception>
 		/// <seealso cref="BrariVan.Core.Security.ClientSecurityImpl.SecurableOperation"/>
 		/// <seealso cref="BrariVan.Core.Security.ClientSecurityImpl.SecurablePermission"/>
-		public override void RegisterSecurableOperations(System.Collections.Generic.IEnumerable<SecurableOperation> operations)
+		public override void RegisterSecurableOperations(IEnumerable<SecurableOperation> operations)
 		{
 			try
 			{
@@ -1088,8 +1088,6 @@ namespace BrariVan.Core.Security.ClientSecurityImpl
 		{
 			// Only a singleton implementation is re-initialized; with other strategies this does
 			// nothing, and nothing happens before the first OnInit has initialized the strategy.
-			var result = default(ClientSecurityImpl);
-
 			if (IsCreationStrategyInitialized)
 			{
 				if (CreationStrategy is SingletonInstanceCreationStrategy)
@@ -1098,7 +1096,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl
 					// initialization or another reinit.
 					lock (ObjectLock)
 					{
-						result = (ClientSecurityImpl) CreationStrategy.GetInstance(ImplementationClassName);
+						ClientSecurityImpl result = (ClientSecurityImpl) CreationStrategy.GetInstance(ImplementationClassName);
 						// Re-initializes with the credentials saved by OnInit, not with initData.
 						result.OnReinit(_credentials);
 					}
@@ -1126,8 +1124,6 @@ namespace BrariVan.Core.Security.ClientSecurityImpl
 		private ClientSecurityImpl GetImplementationInstance()
 		{
 			ClientSecurityImpl instance = null;
-			// Stays at the enum default unless this call performs the one-time initialization.
-			var componentTypeEnum = default(InstanceCreationStrategyType);
 
 			if (! IsCreationStrategyInitialized)
 			{
@@ -1143,14 +1139,13 @@ namespace BrariVan.Core.Security.ClientSecurityImpl
 					{
 						ImplementationClassName = ConfigurationManager.DeploymentSpec.ImplementationClass;
 
-						componentTypeEnum = ConfigurationManager.DeploymentSpec.InstanceCreationStrategy;
-						ConfiguredCreationStrategyType = componentTypeEnum;
+						ConfiguredCreationStrategyType = ConfigurationManager.DeploymentSpec.InstanceCreationStrategy;
 
 						ConfigurationSection section = RampComponentConfiguration.GetComponentFrameworkConfigurationSection();
 						// The parameter name is the enum member's name with
-						// "InstanceCreationStrategy" appended, replacing the leading "~"; the
-						// strategy class name is read from its "Class" attribute.
-						string creationStrategyClassName = section.GetParameter("~InstanceCreationStrategy".Replace("~", Enum.GetName(typeof(InstanceCreationStrategyType), componentTypeEnum))).GetAttribute("Class").Value;
+						// "InstanceCreationStrategy" appended; the strategy class name is read from
+						// its "Class" attribute.
+						string creationStrategyClassName = section.GetParameter(Enum.GetName(typeof(InstanceCreationStrategyType), ConfiguredCreationStrategyType) + "InstanceCreationStrategy").GetAttribute("Class").Value;
 						Type creationStrategyType = Type.GetType(creationStrategyClassName);
 						// A missing parameter, attribute or unresolvable type fails here with a
 						// non-BaseException, which OnInit wraps as a ComponentInitializationError.

@@ -326,38 +326,36 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 			// Iterate across all items in the dataPermissions and move them into the
 			// appropriate individual collection based on SecureDataID
 			SecurableDataPermission perm;
-			int intPerm;
 			foreach (SecurableData sdID in dataPermissions.Keys) {
 				perm = dataPermissions[sdID];
-				intPerm = (int)perm;
 				switch (sdID.Field) {
 					case SecureDataField.Department:
 						// A row is written only when the value is below 15, the value with all
 						// four flags set. Full access (15) needs no restriction row, and any value
 						// of 15 or more is skipped.
-						if (intPerm < (int)(SecurableDataPermission.View | 
+						if (perm < (SecurableDataPermission.View | 
 								SecurableDataPermission.Modify | SecurableDataPermission.Delete | SecurableDataPermission.Add)) {
 							DBCredentialDepartment dbCredentialDepartment = new DBCredentialDepartment();
 							dbCredentialDepartment.Name = sdID.Name;
 							// turn the flags on if the appropriate permission is in the rold permission variable
-							dbCredentialDepartment.PermitAdd = ((int)perm & (int)SecurableDataPermission.Add) == (int)SecurableDataPermission.Add;
-							dbCredentialDepartment.PermitDelete = ((int)perm & (int)SecurableDataPermission.Delete) == (int)SecurableDataPermission.Delete;
-							dbCredentialDepartment.PermitModify = ((int)perm & (int)SecurableDataPermission.Modify) == (int)SecurableDataPermission.Modify;
-							dbCredentialDepartment.PermitView = ((int)perm & (int)SecurableDataPermission.View) == (int)SecurableDataPermission.View;
+							dbCredentialDepartment.PermitAdd = (perm & SecurableDataPermission.Add) == SecurableDataPermission.Add;
+							dbCredentialDepartment.PermitDelete = (perm & SecurableDataPermission.Delete) == SecurableDataPermission.Delete;
+							dbCredentialDepartment.PermitModify = (perm & SecurableDataPermission.Modify) == SecurableDataPermission.Modify;
+							dbCredentialDepartment.PermitView = (perm & SecurableDataPermission.View) == SecurableDataPermission.View;
 							
 							// add it to the collection in DBCredential
 							dbCredential.DbCredentialDepartments.Add(dbCredentialDepartment);
 						}
 						break;
 					case SecureDataField.Location:
-						if (intPerm < (int)(SecurableDataPermission.View |
+						if (perm < (SecurableDataPermission.View |
 								SecurableDataPermission.Modify | SecurableDataPermission.Delete | SecurableDataPermission.Add)) {
 							DBCredentialLocation dbCredentialLocation = new DBCredentialLocation();
 							dbCredentialLocation.Name = sdID.Name;
-							dbCredentialLocation.PermitAdd = (((int)perm & (int)SecurableDataPermission.Add) == (int)SecurableDataPermission.Add);
-							dbCredentialLocation.PermitDelete = (((int)perm & (int)SecurableDataPermission.Delete) == (int)SecurableDataPermission.Delete);
-							dbCredentialLocation.PermitModify = (((int)perm & (int)SecurableDataPermission.Modify) == (int)SecurableDataPermission.Modify);
-							dbCredentialLocation.PermitView = (((int)perm & (int)SecurableDataPermission.View) == (int)SecurableDataPermission.View);
+							dbCredentialLocation.PermitAdd = ((perm & SecurableDataPermission.Add) == SecurableDataPermission.Add);
+							dbCredentialLocation.PermitDelete = ((perm & SecurableDataPermission.Delete) == SecurableDataPermission.Delete);
+							dbCredentialLocation.PermitModify = ((perm & SecurableDataPermission.Modify) == SecurableDataPermission.Modify);
+							dbCredentialLocation.PermitView = ((perm & SecurableDataPermission.View) == SecurableDataPermission.View);
 
 							dbCredential.DbCredentialLocations.Add(dbCredentialLocation);
 						}
@@ -367,14 +365,14 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 						// DBCredential leads to recursion in the security system.  Because the SYSTEM account does not have permissions
 						// like typical accounts do, we don't really need a credential record for it, so we only create them for other
 						// users, as these are really the only accounts that have permissions.
-						if(sdID.Name != Credentials.FullName.ToLower() && intPerm < (int) (SecurableDataPermission.View | 
+						if(sdID.Name != Credentials.FullName.ToLower() && perm < (SecurableDataPermission.View | 
 								SecurableDataPermission.Modify | SecurableDataPermission.Delete | SecurableDataPermission.Add)) {
 							DBCredentialStaff dbCredentialStaff = new DBCredentialStaff();
 							dbCredentialStaff.Name = sdID.Name;
-							dbCredentialStaff.PermitAdd = (((int)perm & (int)SecurableDataPermission.Add) == (int)SecurableDataPermission.Add);
-							dbCredentialStaff.PermitDelete = (((int)perm & (int)SecurableDataPermission.Delete) == (int)SecurableDataPermission.Delete);
-							dbCredentialStaff.PermitModify = (((int)perm & (int)SecurableDataPermission.Modify) == (int)SecurableDataPermission.Modify);
-							dbCredentialStaff.PermitView = (((int)perm & (int)SecurableDataPermission.View) == (int)SecurableDataPermission.View);
+							dbCredentialStaff.PermitAdd = ((perm & SecurableDataPermission.Add) == SecurableDataPermission.Add);
+							dbCredentialStaff.PermitDelete = ((perm & SecurableDataPermission.Delete) == SecurableDataPermission.Delete);
+							dbCredentialStaff.PermitModify = ((perm & SecurableDataPermission.Modify) == SecurableDataPermission.Modify);
+							dbCredentialStaff.PermitView = ((perm & SecurableDataPermission.View) == SecurableDataPermission.View);
 
 							dbCredential.DbCredentialStaffs.Add(dbCredentialStaff);
 						}

@@ -116,10 +116,8 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 		/// </summary>
 		/// <returns>System.String</returns>
 		public static string BuildSecurityTreeXmlFromRole(SecurityRole role) {
-			StringBuilder stringWriter ;
-			XmlWriter xmlWriter;
-			stringWriter = new StringBuilder();
-			xmlWriter = XmlWriter.Create(stringWriter);
+			StringBuilder stringBuilder = new StringBuilder();
+			XmlWriter xmlWriter = XmlWriter.Create(stringBuilder);
 
 			// Write the opening node of the document
 			xmlWriter.WriteStartElement(_securityTreeNodeName);
@@ -222,7 +220,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 			xmlWriter.WriteEndElement();
 			// Flush is required before reading the StringBuilder, or buffered output is lost.
 			xmlWriter.Flush();
-			return stringWriter.ToString();
+			return stringBuilder.ToString();
 		} // end BuildSecurityTreeXmlFromRole
 
 		#region utility methods
@@ -372,10 +370,10 @@ namespace BrariVan.Core.Security.ClientSecurityImpl {
 			SecurableDataPermission permission = (SecurableDataPermission)(int.Parse(flags));
 			// Bit 1 is View, 2 is Modify, 4 is Delete and 8 is Add. For example, FLAGS "5" allows
 			// View and Delete and denies Modify and Add.
-			bool viewFlag = ((int)permission & 1) == 1;
-			bool modifyFlag = ((int)permission & 2) == 2;
-			bool deleteFlag = ((int)permission & 4) == 4;
-			bool addFlag = ((int)permission & 8) == 8;
+			bool viewFlag = (permission & SecurableDataPermission.View) == SecurableDataPermission.View;
+			bool modifyFlag = (permission & SecurableDataPermission.Modify) == SecurableDataPermission.Modify;
+			bool deleteFlag = (permission & SecurableDataPermission.Delete) == SecurableDataPermission.Delete;
+			bool addFlag = (permission & SecurableDataPermission.Add) == SecurableDataPermission.Add;
 
 			// add the view opwerations
 			SecurableOperation opID = new SecurableOperation(module, _secureOpView, _secureOpView);

@@ -135,7 +135,7 @@ namespace BrariVan.Core.Security.ClientSecurityImpl
       /// <returns>An XML doc representing the specified <see cref="SecurityRole"/>.</returns>
       public static string BuildSecurityTreeXmlFromRole(SecurityRole role) 
       {
-         XmlDocument xmlDoc = new System.Xml.XmlDocument();
+         XmlDocument xmlDoc = new XmlDocument();
 
          XmlNode root = BuildSecurityRoleNode(role, xmlDoc);
          // Operations are written before data permissions, so within an application created by the
