@@ -21,7 +21,7 @@ namespace BrariVan.Core.Security.Tests {
       "<SECURITYNODE KEY=\"DEPARTMENT\" VALUE=\"Payroll\" FLAGS=\"3\" /></SECURITYTREE>";
 
     [Fact]
-    public void Job01_TechnicianSignsInByPasswordWindowsAccountAndTrusted() {
+    public void TechnicianSignsInByPasswordWindowsAccountAndTrusted() {
       using (Security security = SecurityFactory.GetInstance()) {
         Technician technician = Db.Technician(Db.Policy(Db.AdministratorTree), AuthorizationType.WindowsAuthenticated);
 
@@ -45,7 +45,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job01_UserSignsInThreeWaysAndComponentByLoginType() {
+    public void UserSignsInThreeWaysAndComponentByLoginType() {
       using (Security security = SecurityFactory.GetInstance()) {
         User user = Db.User(AuthorizationType.WindowsAuthenticated);
         string name = user.SelfService.AuthorizationInfo.Internal.UserName;
@@ -69,7 +69,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job02_ComponentSignsInWithThePasswordDerivedFromItsName() {
+    public void ComponentSignsInWithThePasswordDerivedFromItsName() {
       using (Security security = SecurityFactory.GetInstance()) {
         SecurityCredentials credentials = security.Authenticate(new ComponentName("Security", ComponentEncryption.CreateComponentPassword("Security")));
         Assert.IsType<ComponentCredentials>(credentials);
@@ -78,7 +78,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job03_TestSignInOnlyWhereTheSettingsEnableIt() {
+    public void TestSignInOnlyWhereTheSettingsEnableIt() {
       SecurableOperationPermissionDictionary operations = new SecurableOperationPermissionDictionary { { CloseTicket, SecurableOperationPermission.Deny } };
       SecurableDataPermissionDictionary data = new SecurableDataPermissionDictionary { { Payroll, SecurableDataPermission.Modify } };
       TestName test = new TestName(Db.NewName("Test-"), operations, data);
@@ -98,7 +98,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job04_ChecksALogin() {
+    public void ChecksALogin() {
       using (Security security = SecurityFactory.GetInstance()) {
         Technician technician = Db.Technician(Db.Policy(string.Empty));
         Assert.True(security.IsValidLoginNameAndPassword(Db.Login(technician)));
@@ -109,7 +109,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job05_SignOutDropsTheProfileAndItsRows() {
+    public void SignOutDropsTheProfileAndItsRows() {
       using (Security security = SecurityFactory.GetInstance()) {
         SecurityCredentials credentials = Db.SignInAdministrator(security);
         security.InvalidateCredentials(credentials);
@@ -120,7 +120,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job06_SystemAccessOnlyForTheSecurityComponent() {
+    public void SystemAccessOnlyForTheSecurityComponent() {
       SecurityCredentials system = new ClientSecurityImpl.SecurityComponentCredentials();
       using (Security security = SecurityFactory.GetInstance()) {
         SecurityCredentials person = Db.SignInAdministrator(security);
@@ -138,7 +138,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job07_OperationPermissionFromTreeRegisteredDefaultAndSettingsDefault() {
+    public void OperationPermissionFromTreeRegisteredDefaultAndSettingsDefault() {
       using (Security security = SecurityFactory.GetInstance()) {
         SecurityCredentials credentials = Db.SignInAdministrator(security);
         SecurableOperation registered = new SecurableOperation("Reports", Db.NewName("Export"), "Export") { DefaultPermission = SecurableOperationPermission.Deny };
@@ -154,7 +154,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job08_DataPermissionFromTreeAndSettingsDefault() {
+    public void DataPermissionFromTreeAndSettingsDefault() {
       using (Security security = SecurityFactory.GetInstance()) {
         SecurityCredentials credentials = Db.SignInAdministrator(security);
         Assert.True(security.IsAuthorized(credentials, Payroll, SecurableDataPermission.View));
@@ -165,7 +165,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job09_ReadsPermissions() {
+    public void ReadsPermissions() {
       using (Security security = SecurityFactory.GetInstance()) {
         SecurityCredentials credentials = Db.SignInAdministrator(security);
         SecurableData sales = new SecurableData(SecureDataField.Department, "Sales");
@@ -181,7 +181,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job10_RegistersAndListsOperations() {
+    public void RegistersAndListsOperations() {
       using (Security security = SecurityFactory.GetInstance()) {
         SecurableOperation operation = new SecurableOperation("Reports", Db.NewName("Export"), "Export");
         security.RegisterSecurableOperations(new[] { operation });
@@ -192,7 +192,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job11_AdministratorByCredentialsAndByLogin() {
+    public void AdministratorByCredentialsAndByLogin() {
       using (Security security = SecurityFactory.GetInstance()) {
         Technician administrator = Db.Technician(Db.Policy(Db.AdministratorTree));
         Technician denied = Db.Technician(Db.Policy(Db.AdministratorTree.Replace("OperationGranted", "OperationDenied")));
@@ -208,7 +208,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job12_RolesOfSignedInCredentials() {
+    public void RolesOfSignedInCredentials() {
       using (Security security = SecurityFactory.GetInstance()) {
         Policy policy = Db.Policy(Db.AdministratorTree);
         SecurityCredentials credentials = security.Authenticate(Db.Login(Db.Technician(policy)));
@@ -219,7 +219,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job13_ReadsARoleFrom80And7xTrees() {
+    public void ReadsARoleFrom80And7xTrees() {
       using (Security security = SecurityFactory.GetInstance())
       using (DBSession session = Db.Session()) {
         SecurityCredentials credentials = Db.SignInAdministrator(security);
@@ -238,7 +238,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job14_AddsARoleAndMovesItsTechnicians() {
+    public void AddsARoleAndMovesItsTechnicians() {
       using (Security security = SecurityFactory.GetInstance()) {
         SecurityCredentials credentials = Db.SignInAdministrator(security);
         Technician technician = Db.Technician(Db.Policy(string.Empty));
@@ -263,7 +263,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job15_UpdatesARole() {
+    public void UpdatesARole() {
       using (Security security = SecurityFactory.GetInstance()) {
         SecurityCredentials credentials = Db.SignInAdministrator(security);
         Policy policy = Db.Policy(Tree7x);
@@ -285,7 +285,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job16_DeletesARoleAndMovesItsTechniciansToTheDefaultPolicy() {
+    public void DeletesARoleAndMovesItsTechniciansToTheDefaultPolicy() {
       using (Security security = SecurityFactory.GetInstance()) {
         SecurityCredentials credentials = Db.SignInAdministrator(security);
         Policy policy = Db.Policy(Db.AdministratorTree);
@@ -303,7 +303,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job17_ChangesTheDatabasePassword() {
+    public void ChangesTheDatabasePassword() {
       string user = Db.NewName("sa");
       SqlServerStandIn.AddLogin(user, "old-password");
       ConnectionInformation connection = new ConnectionInformation { User = user, Password = "old-password", ConnectionString = "User Id=" + user + ";Password=old-password" };
@@ -329,7 +329,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job18_LifecycleAndInstanceInformation() {
+    public void LifecycleAndInstanceInformation() {
       Security security = SecurityFactory.GetInstance();
       Assert.Contains("ClientSecurityImpl", security.GetInstanceInformation().ToString());
       Assert.Equal(Environment.MachineName, security.Host);
@@ -342,7 +342,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job19_ObserverHooksAroundACall() {
+    public void ObserverHooksAroundACall() {
       using (Security security = SecurityFactory.GetInstance()) {
         SecurityCredentials credentials = Db.SignInAdministrator(security);
         RecordingObserver observer = new RecordingObserver();
@@ -353,7 +353,7 @@ namespace BrariVan.Core.Security.Tests {
     }
 
     [Fact]
-    public void Job20_InterceptorNamedInTheSettingsIsUsed() {
+    public void InterceptorNamedInTheSettingsIsUsed() {
       int before = CountingInterceptor.Authentications;
       using (Security security = SecurityFactory.GetInstance()) {
         Db.SignInAdministrator(security);
